@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
-using Common;
+using static ExpertM4.Common;
 using System.Runtime.InteropServices;
 using System.Diagnostics;
 

@@ -6,9 +6,9 @@ using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.Windows.Forms;
 using System.Threading;
-using Basket;
-using Common;
-using Records;
+using static ExpertM4.Basket;
+using static ExpertM4.Common;
+using static ExpertM4.Records;
 
 namespace ExpertM4
 {
@@ -751,16 +751,16 @@ namespace ExpertM4
 						for (System.Int32 j = 0; j < indexs.Count; j++)
 						{
 							//позиции для всех
-							if (camFN.ContainsKey(indexs[j].ch) == false)
+							if (camFN.ContainsKey((int)indexs[j].ch) == false)
 							{
-								camFN.Add(indexs[j].ch, 0);
-								camFP.Add(indexs[j].ch, 0);
+								camFN.Add((int)indexs[j].ch, 0);
+								camFP.Add((int)indexs[j].ch, 0);
 							}
 							// Overwritten on every entry visited, so at return each channel holds
 							// its latest entry up to the matched one. On the gap fallback the
 							// dictionaries carry only what the scan saw.
-							camFN[indexs[j].ch] = i;
-							camFP[indexs[j].ch] = indexs[j].fpos;
+							camFN[(int)indexs[j].ch] = i;
+							camFP[(int)indexs[j].ch] = indexs[j].fpos;
 
 							if (fromFirstTime >= new DateTimeMicrosecond(indexs[j].ts))
 							{

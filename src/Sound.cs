@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using Common;
+using static ExpertM4.Common;
 using OpenTK.Audio.OpenAL;
 
 namespace ExpertM4

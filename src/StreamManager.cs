@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Common;
+using static ExpertM4.Common;
 
 namespace ExpertM4
 {

@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using NLog;
 using System.Threading;
-using Basket;
+using static ExpertM4.Basket;
 namespace ExpertM4
 {
 	/// <summary>
