@@ -267,9 +267,10 @@ namespace ExpertM4
 						// frame. MJPEG frames then carry the same DPI as the bitmaps built for
 						// H.264, whatever their JPEG header says.
 						using (Bitmap bmp = new Bitmap(16, 16, PixelFormat.Format24bppRgb))
+						using (Graphics g = Graphics.FromImage(bmp))
 						{
-							dpi_x = bmp.HorizontalResolution;
-							dpi_y = bmp.VerticalResolution;
+							dpi_x = g.DpiX;
+							dpi_y = g.DpiY;
 						}
 					}
 
@@ -287,6 +288,7 @@ namespace ExpertM4
 					if (decoderFormat == DecoderFormat.None)
 					{
 						// Формат не распознан как MJPEG, пробуем H.264
+						frame2 = null;
 						decoderFormat = DecoderFormat.H264;
 						// The retry always passes idling as false, so this first frame is
 						// converted even when the caller asked to idle.

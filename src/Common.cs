@@ -607,10 +607,10 @@ namespace ExpertM4
                 if (this.usec < b.usec)
                 {
                     resultSec--;
-                    // The borrowed case yields 1000000 minus b.usec and does not add this.usec;
+                    // The borrowed case yields 1000000 plus this.usec minus b.usec;
                     // for this = 5.200000 and b = 3.700000 the seconds become 1 and the
-                    // microseconds 300000.
-                    resultUSec = 1000000 - b.usec;
+                    // microseconds 500000, i.e. 1.500000.
+                    resultUSec = 1000000 + this.usec - b.usec;
                 }
                 else
                 {

@@ -452,6 +452,7 @@ namespace ExpertM4
                 int ibid = Convert.ToInt32(sbid);
                 lbid.Add(ibid);
             }
+            lbid.Sort();
 
             // заголовок
             {
@@ -497,8 +498,8 @@ namespace ExpertM4
             {
                 Basket.FileHeaderBktrecinfoUDF fileHeader = new Basket.FileHeaderBktrecinfoUDF();
                 fileHeader.save_flag = Basket.save_flag_enum.SF_FULL;
-                // Takes the id from the last file in enumeration order. An empty folder makes the
-                // list empty and this index throws.
+                // Takes the highest id as the current basket. An empty folder makes the list empty
+                // and this index throws.
                 fileHeader.bid = (uint)lbid[lbid.Count - 1];
                 int szFileHeader = Marshal.SizeOf(fileHeader);
                 IntPtr headerP = Marshal.AllocHGlobal(szFileHeader);
