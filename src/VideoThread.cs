@@ -39,7 +39,6 @@ namespace ExpertM4
 
         private DateTimeMicrosecondSunc dtmSync;
 
-        // Всё ниже - только под lock (synch)
         private object synch;
         private Thread thread;
         private volatile bool exitThread;
@@ -47,6 +46,8 @@ namespace ExpertM4
         private ManualResetEvent runEvent;
         // Будит воркер, ждущий времени кадра, при любой команде
         private AutoResetEvent wakeEvent;
+
+        // Всё ниже меняется только под lock (synch)
         private bool playing;
         private bool endReached;
 
@@ -75,6 +76,7 @@ namespace ExpertM4
         private Stopwatch swPlay;
         private DateTimeMicrosecond baseTs;
         private DateTimeMicrosecond lastTs;
+        private double frameIntervalMsec;
 
         private Stopwatch swRate;
         private Dictionary<int, Queue<long>> shownTimes;
@@ -175,7 +177,7 @@ namespace ExpertM4
                 if (fileNames == null || fileNames.Count == 0)
                     return;
                 playing = true;
-                // Пауза держала часы; после шагов и смены позиции они начнутся заново с первого кадра
+                // Пауза и смена позиции держат часы; после шагов они начнутся заново с первого кадра
                 if (baseTs != null)
                     swPlay.Start();
                 runEvent.Set();
@@ -362,11 +364,17 @@ namespace ExpertM4
                 return -1;
 
             DateTimeMicrosecond ts = new DateTimeMicrosecond(sh.ts);
-            if (lastTs != null && Math.Abs((ts - lastTs).TotalSeconds) > maxJumpSec)
+            double stepMsec = lastTs != null ? (ts - lastTs).TotalMilliseconds : 0;
+            if (Math.Abs(stepMsec) > maxJumpSec * 1000)
             {
                 logger.Debug("VideoThread: разрыв времени кадров {0} -> {1}, отсчёт заново", lastTs.ToString(), ts.ToString());
-                baseTs = null;
+                // кадр после разрыва показывается через интервал кадров после предыдущего
+                baseTs = new DateTimeMicrosecond(ts.GetDateTime().AddMilliseconds(-frameIntervalMsec));
+                swPlay.Restart();
+                lastTs = ts;
             }
+            else if (stepMsec > 0)
+                frameIntervalMsec = stepMsec;
             if (baseTs == null)
             {
                 baseTs = ts;
@@ -703,6 +711,12 @@ namespace ExpertM4
             {
                 dtmSync.value = targetTs;
             }
+            // кадр позиции уже показан: часы Play отсчитываются от него
+            baseTs = targetTs;
+            lastTs = targetTs;
+            swPlay.Reset();
+            if (playing)
+                swPlay.Start();
             logger.Debug("VideoThread: позиция {0}, файл [{1}], смещение [{2}]", targetTs.ToString(), targetFile, targetPos);
         }
     }

@@ -9,6 +9,10 @@ using ExpertM4.Recorder;
 using OpenTK.Audio.OpenAL;
 using Xunit;
 
+// Every StreamManager of the run opens the one sound card stand-in below, and its WAV file is what
+// the audio tests read, so tests must not run side by side.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace System.Runtime.CompilerServices
 {
     // net48 lacks this attribute; the compiler only needs its name.
@@ -37,6 +41,8 @@ namespace ExpertM4.Tests
             string conf = Path.Combine(dir, "alsoft.conf");
             File.WriteAllText(conf, "[general]\ndrivers=wave\nchannels=mono\n[wave]\nfile=" + wavPath + "\n");
             Environment.SetEnvironmentVariable("ALSOFT_CONF", conf);
+            // not on DomainUnload: a test's own AppDomain unloads while the run goes on
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => { if (Directory.Exists(dir)) Directory.Delete(dir, true); };
         }
 
         /// <summary>

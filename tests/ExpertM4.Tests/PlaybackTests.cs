@@ -13,9 +13,19 @@ using Xunit;
 namespace ExpertM4.Tests
 {
     /// <summary>
+    /// Воспроизведение декодирует четыре камеры и идёт по часам: не параллельно с другими тестами,
+    /// которые тоже меряют время.
+    /// </summary>
+    [CollectionDefinition("Playback", DisableParallelization = true)]
+    public class PlaybackCollection
+    {
+    }
+
+    /// <summary>
     /// Воспроизведение (задачи 4, 6, 10, 11) через StreamManager, как его подключает MainForm, на
     /// карте заглушки регистратора: 8 с = две записи по 4 с (корзины 1 и 2) с разрывом 10 с.
     /// </summary>
+    [Collection("Playback")]
     public class PlaybackTests : IClassFixture<PlaybackTests.Card>
     {
         // Начало записи карты (CARD.md): 2024-05-01 10:00:00 UTC
