@@ -179,7 +179,7 @@ namespace ExpertM4
                     // Studio-range coefficients: U and V terms are computed once per block and
                     // shared by its four pixels.
                     float fUBlue = 2.018f * (fU - 128f);
-                    float fUVGreen = 0.813f * (fV - 128f) - 0.391f * (fU - 128f);
+                    float fUVGreen = 0.813f * (fV - 128f) + 0.391f * (fU - 128f);
                     float fVRed = 1.596f * (fV - 128f);
                     float fLuma, fBlue, fGreen, fRed;
 
@@ -275,7 +275,7 @@ namespace ExpertM4
                     double fV = pSrc[nOffsetV + iUV + m] - 128.0;
 
                     double fUBlue = 2.018 * fU;
-                    double fUVGreen = 0.813 * fV - 0.391 * fU;
+                    double fUVGreen = 0.813 * fV + 0.391 * fU;
                     double fVRed = 1.596 * fV;
                     double fLuma, fBlue, fGreen, fRed;
 
@@ -393,7 +393,7 @@ namespace ExpertM4
 
                     //расчет
                     fUBlue = 2.018 * fU;
-                    fUVGreen = 0.813 * fV - 0.391 * fU;
+                    fUVGreen = 0.813 * fV + 0.391 * fU;
                     fVRed = 1.596 * fV;
 
                     //RGB00

@@ -281,7 +281,7 @@ namespace ExpertM4
 
             ourProgSection.Map.ShowMap = this.tsmiShowMap.Checked;
             ourProgSection.Map.MapProvider = this.MainMap.MapProvider.Name;
-            cfg.Save();
+            cfg.Save(ConfigurationSaveMode.Full);
         }
 
         #endregion
@@ -461,7 +461,7 @@ namespace ExpertM4
             Basket.FileHeaderBktrecinfoUDF fileHeaderBktRecInfoUdf = new Basket.FileHeaderBktrecinfoUDF();
             if (!Records.LoadBktRecInfoUdfFile(pathDir + @"\bkt_rec_info.udf", ref fileHeaderBktRecInfoUdf))
             {
-                MessageBox.Show("Не удалось загрузить файл bktmgr.udf", "Внимание", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                MessageBox.Show("Не удалось загрузить файл bkt_rec_info.udf", "Внимание", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return;
             }
             Basket.FileHeaderBktmgrUDF fileHeaderBktmgrUdf = new Basket.FileHeaderBktmgrUDF();

@@ -437,5 +437,15 @@ namespace ExpertM4.Tests
             Assert.True(LostFramesAfterStall(true) > 0);
             Assert.Equal(0, LostFramesAfterStall(false));
         }
+
+        [Fact]
+        public void YuvToRgbGivesYellowOfTheH264Picture()
+        {
+            // жёлтый BT.601: Y 210, U 16, V 146 -> RGB 255, 255, 0 (в байтах B, G, R)
+            byte[] yuv = { 210, 210, 210, 210, 16, 146 };
+            byte[] bgr = new byte[2 * 2 * 3];
+            Common.YUV420_To_Rgb_3(yuv, 2, 2, bgr);
+            Assert.True(bgr[0] <= 5 && bgr[1] >= 250 && bgr[2] >= 250, string.Join(",", bgr));
+        }
     }
 }
