@@ -263,7 +263,8 @@ namespace ExpertM4
 
 					if (decoderFormat == DecoderFormat.None)
 					{
-						// The resolution of a fresh 24-bit bitmap is taken once, on the first
+						// The resolution of a fresh 24-bit bitmap, as its Graphics reports it
+						// (under Mono the bitmap itself reports 0), is taken once, on the first
 						// frame. MJPEG frames then carry the same DPI as the bitmaps built for
 						// H.264, whatever their JPEG header says.
 						using (Bitmap bmp = new Bitmap(16, 16, PixelFormat.Format24bppRgb))
