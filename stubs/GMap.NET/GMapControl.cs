@@ -95,7 +95,7 @@ namespace GMap.NET.WindowsForms
         /// <summary>
         /// Выбирает наибольший масштаб, при котором область видна целиком, и ставит её в центр.
         /// </summary>
-        public bool SetZoomToFitRect(RectLatLng rect)
+        public void SetZoomToFitRect(RectLatLng rect)
         {
             PointLatLng topLeft = new PointLatLng(rect.Lat, rect.Lng);
             PointLatLng bottomRight = new PointLatLng(rect.Lat - rect.HeightLat, rect.Lng + rect.WidthLng);
@@ -110,7 +110,6 @@ namespace GMap.NET.WindowsForms
             }
             zoom = z;
             Position = new PointLatLng(rect.Lat - rect.HeightLat / 2, rect.Lng + rect.WidthLng / 2);
-            return true;
         }
 
         protected override void OnSizeChanged(EventArgs e)
@@ -122,25 +121,7 @@ namespace GMap.NET.WindowsForms
         protected override void OnMouseWheel(MouseEventArgs e)
         {
             base.OnMouseWheel(e);
-            double newZoom = Math.Max(MinZoom, Math.Min(MaxZoom, zoom + Math.Sign(e.Delta)));
-            if (newZoom == zoom)
-                return;
-
-            if (MouseWheelZoomType == MouseWheelZoomType.MousePositionWithoutCenter)
-            {
-                // Точка под курсором остаётся под курсором: центр сдвигается к ней в 2^dz раз.
-                double mx, my, cx, cy;
-                ToWorld(position, out cx, out cy);
-                mx = cx + e.X - Width / 2.0;
-                my = cy + e.Y - Height / 2.0;
-                double k = Math.Pow(2, newZoom - zoom);
-                zoom = newZoom;
-                Position = FromWorld(mx * k - (e.X - Width / 2.0), my * k - (e.Y - Height / 2.0));
-            }
-            else
-            {
-                Zoom = newZoom;
-            }
+            Zoom = zoom + Math.Sign(e.Delta);
         }
 
         protected override void OnPaint(PaintEventArgs e)
@@ -207,14 +188,6 @@ namespace GMap.NET.WindowsForms
             double sin = Math.Sin(lat * Math.PI / 180);
             x = (p.Lng + 180) / 360 * size;
             y = (0.5 - Math.Log((1 + sin) / (1 - sin)) / (4 * Math.PI)) * size;
-        }
-
-        private PointLatLng FromWorld(double x, double y)
-        {
-            double size = TileSize * Math.Pow(2, zoom);
-            double lng = x / size * 360 - 180;
-            double lat = 90 - 360 * Math.Atan(Math.Exp((y / size - 0.5) * 2 * Math.PI)) / Math.PI;
-            return new PointLatLng(lat, lng);
         }
     }
 }

@@ -12,8 +12,6 @@ namespace GMap.NET.WindowsForms
     /// </summary>
     public class GMapOverlay
     {
-        private readonly GMapControl control;
-
         public ObservableCollection<GMapRoute> Routes { get; private set; }
         public ObservableCollection<GMapMarker> Markers { get; private set; }
 
@@ -22,7 +20,6 @@ namespace GMap.NET.WindowsForms
         /// </summary>
         public GMapOverlay(GMapControl control, string id)
         {
-            this.control = control;
             Routes = new ObservableCollection<GMapRoute>();
             Routes.CollectionChanged += (s, e) => control.Invalidate();
             Markers = new ObservableCollection<GMapMarker>();

@@ -58,12 +58,7 @@ namespace GMap.NET
     public enum MouseWheelZoomType
     {
         /// <summary>
-        /// Масштаб меняется относительно центра карты.
-        /// </summary>
-        ViewCenter,
-
-        /// <summary>
-        /// Точка под курсором остаётся на месте, центр карты смещается.
+        /// Точка под курсором остаётся на месте (заглушка меняет масштаб относительно центра).
         /// </summary>
         MousePositionWithoutCenter,
     }
