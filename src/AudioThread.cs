@@ -40,8 +40,7 @@ namespace ExpertM4
 
         private Thread thread;
         private volatile bool threadExit;
-        // Guards everything below and every call into the Sounds: Sound.Reset runs without its
-        // own lock, so Decode, Execute and Reset must never overlap.
+        // Guards everything below and every call into the Sounds.
         private object synchObj;
 
         private PlayState state;

@@ -134,9 +134,11 @@ namespace ExpertM4
             // example, 40000 us of data against a 39000 us gap gives +1000.
             timeUnsyncBetwenSmpleAndReal = (Int32)((Double)timeBlockFactUSecLast - (Double)d.Usec);
 
-            // Microseconds from byte count over rate, e.g. 8000 bytes at 44100 gives 181405. This
-            // counts bytes, not sample frames.
-            UInt32 a = (UInt32)(sizeData / (Double)frequrency * 1000000.0);
+            // Microseconds from sample frames over rate: a frame is 4 bytes in 16-bit stereo, 2 in
+            // 16-bit mono or 8-bit stereo, 1 in 8-bit mono and G.711, e.g. 8000 bytes of 16-bit
+            // stereo at 44100 give 45351.
+            Int32 frameSize = soundFormat == ALFormat.Stereo16 ? 4 : (soundFormat == ALFormat.Mono16 || soundFormat == ALFormat.Stereo8) ? 2 : 1;
+            UInt32 a = (UInt32)(sizeData / frameSize / (Double)frequrency * 1000000.0);
             timeBlockFactUSecLast = a;
 
             if (timeFirstBlock == null) timeFirstBlock = timeStamp;
@@ -145,7 +147,7 @@ namespace ExpertM4
 
             // Same conversion in milliseconds, summed per block; truncation drops a fraction of a
             // millisecond per block.
-            timeAddSamples += (Int32)(sizeData / (Double)frequrency * 1000);
+            timeAddSamples += (Int32)(sizeData / frameSize / (Double)frequrency * 1000);
 
             Int32 bufferAudio = -1;
 
@@ -285,17 +287,20 @@ namespace ExpertM4
             AL.SourceStop(sourceAudio);
 
             Int32 BufferCountQueued = 0;
-            AL.GetSource(sourceAudio, ALGetSourcei.BuffersQueued, out BufferCountQueued);
-            
-            // This runs without bufListLock, so a concurrent Decode or Execute could change both
-            // lists.
-            for (Int32 i = 0; i < BufferCountQueued; i++)
+            lock (bufListLock)
             {
-                this.bufferNeedFilling.Add(this.bufferPlay[i]);
-                AL.SourceUnqueueBuffer(this.sourceAudio);
+                AL.GetSource(sourceAudio, ALGetSourcei.BuffersQueued, out BufferCountQueued);
+
+                // Under bufListLock, as in Decode and Execute, which change both lists on another
+                // thread.
+                for (Int32 i = 0; i < BufferCountQueued; i++)
+                {
+                    this.bufferNeedFilling.Add(this.bufferPlay[i]);
+                    AL.SourceUnqueueBuffer(this.sourceAudio);
+                }
+
+                this.bufferPlay.RemoveRange(0, BufferCountQueued);
             }
-            
-            this.bufferPlay.RemoveRange(0, BufferCountQueued);
 
             bool a = false;
             try

@@ -156,6 +156,53 @@ namespace ExpertM4.Tests
         }
 
         [Fact]
+        public void DecodeTimesBlocksBySampleFrames()
+        {
+            AudioThread at = new AudioThread(new List<int>() { 1 });
+            try
+            {
+                Sound sound = at.sounds[1];
+                // 0.2 s of 16-bit stereo, the default format, at 8000 Hz, blocks stamped 0.2 s apart
+                byte[] block = new byte[6400];
+                IntPtr ptr = System.Runtime.InteropServices.Marshal.AllocHGlobal(block.Length);
+                sound.Decode(block, ptr, block.Length, 8000, new Common.DateTimeMicrosecond(1000, 0));
+                sound.Decode(block, ptr, block.Length, 8000, new Common.DateTimeMicrosecond(1000, 200000));
+                System.Runtime.InteropServices.Marshal.FreeHGlobal(ptr);
+
+                Assert.Equal(200000u, sound.timeBlockFactUSecLast);
+                Assert.Equal(0, sound.timeUnsyncBetwenSmpleAndReal);
+                Assert.Equal(400, sound.timeAddSamples);
+            }
+            finally
+            {
+                at.Release();
+            }
+        }
+
+        [Fact]
+        public void ResetWaitsForBufferListLock()
+        {
+            AudioThread at = new AudioThread(new List<int>() { 1 });
+            try
+            {
+                Sound sound = at.sounds[1];
+                // the lock that Decode and Execute hold while they move buffers between the lists
+                object bufListLock = typeof(Sound).GetField("bufListLock", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(sound);
+                Thread reset = new Thread(sound.Reset);
+                lock (bufListLock)
+                {
+                    reset.Start();
+                    Assert.False(reset.Join(300), "Reset moved buffers while another thread held the list lock");
+                }
+                Assert.True(reset.Join(5000));
+            }
+            finally
+            {
+                at.Release();
+            }
+        }
+
+        [Fact]
         public void MinusBorrowsSecond()
         {
             Common.DateTimeMicrosecond d = new Common.DateTimeMicrosecond(5, 200000).Minus(new Common.DateTimeMicrosecond(3, 700000));
