@@ -395,6 +395,7 @@ namespace ExpertM4
                             MessageBox.Show("Не удалось прочесть уточняющий заголовок видео потока.\nСмотрите лог", "Внимание", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                             // Returns the entries gathered so far instead of failing, after
                             // alerting the user.
+                            fs.Close();
                             return indexs;
                         }
                         if (sh.frametype == Basket.frametype_enum.FT_IFRAME)
@@ -419,6 +420,7 @@ namespace ExpertM4
                         {
                             // иначе рассинхронизация потоков
                             MessageBox.Show("Не удалось прочесть уточняющий заголовок аудио потока.\nСмотрите лог", "Внимание", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                            fs.Close();
                             return indexs;
                         }
                         break;
@@ -435,6 +437,7 @@ namespace ExpertM4
             }
             while (nextPos != null);
 
+            fs.Close();
             return indexs;
         }
 

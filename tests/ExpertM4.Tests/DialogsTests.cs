@@ -149,6 +149,8 @@ namespace ExpertM4.Tests
                 Assert.Equal(Dump(Records.RecoveryIdxFromBkt(BktName(dir, 1))), Dump(form.filesIDX[2].indexs));
                 Assert.NotEmpty(form.filesIDX[0].indexs);
             }
+            // the analysis left no file open
+            using (new FileStream(BktName(dir, 3), FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
         }
 
         [Fact]
