@@ -259,8 +259,8 @@ namespace ExpertM4
                 }
 
 
-                // An empty file ends the walk. The open record closes on the last good frame, and
-                // later files are not visited.
+                // An empty file closes the open record on the last good frame, and the walk goes on
+                // at the next file that has frames.
                 if (filesIdx[fileI].indexs.Count == 0)
                 {
                     record.endTime = prevTime;
@@ -273,7 +273,10 @@ namespace ExpertM4
                     records.Add(record);
                     record = null;
 
-                    break;
+                    do { fileI++; } while (fileI < filesIdx.Count && filesIdx[fileI].indexs.Count == 0);
+                    frameI = 0;
+                    if (fileI >= filesIdx.Count) break;
+                    continue;
                 }
 
                 Common.DateTimeMicrosecond model_ChkTS = new Common.DateTimeMicrosecond(filesIdx[fileI].indexs[frameI].ts);
@@ -315,7 +318,7 @@ namespace ExpertM4
 
                     frameI++;
                     // When a file runs out, the walk moves to frame 0 of the next file; an empty
-                    // next file is handled by the check above.
+                    // next file is passed over by the check above.
                     if (frameI >= filesIdx[fileI].indexs.Count)
                     {
                         fileI++;

@@ -154,6 +154,19 @@ namespace ExpertM4.Tests
         }
 
         [Fact]
+        public void ComputeRecordList_EmptyIdxBetweenFiles_KeepsRecordsOfLaterFiles()
+        {
+            List<Records.FileIDX> filesIDX = LoadIdxFiles(dir);
+            Basket.IndexData last = filesIDX[2].indexs.Last();
+            filesIDX[1].indexs = new List<Basket.IndexData>();
+
+            Records.Record record = Records.ComputeRecordList(filesIDX, dir).Last();
+
+            Assert.Equal(new Common.DateTimeMicrosecond(last.ts).ToString(), record.endTime.ToString());
+            Assert.Equal(2, record.endIndexNumFileInList);
+        }
+
+        [Fact]
         public void RecoveryIdxForm_Cancel_ClosesWithCancelAndLeavesUnreachedFilesEmpty()
         {
             List<uint> ids = Enumerable.Repeat(new uint[] { 1, 2, 3 }, 30).SelectMany(x => x).ToList();
