@@ -579,7 +579,7 @@ namespace ExpertM4
                     using (RecoveryIdxForm recoveryIdxForm = new RecoveryIdxForm(idxLoadError, pathDir))
                     {
                         // The form's filesIDX is read whether or not the dialog returned OK.
-                        // Placeholders with no match keep indexs null.
+                        // Placeholders with no match get an empty indexs.
                         if (recoveryIdxForm.ShowDialog() != DialogResult.OK)
                         {
                             logger.Info("Отказ пользователя от восстановления данных из части idx файлов");
@@ -602,6 +602,7 @@ namespace ExpertM4
                                     break;
                                 }
                             }
+                            if (fi.indexs == null) fi.indexs = new List<Basket.IndexData>();
                         }
                     }
 
