@@ -531,15 +531,13 @@ namespace ExpertM4
                 string bktName = string.Format(@"{0}\{1:00000000}.bkt", dir, bid);
                 string idxName = string.Format(@"{0}\{1:00000000}.idx", dir, bid);
 
-                // open & read bkt file, make and fill idx file
-                List<Basket.IndexData> indexs = RecoveryIdxFromBkt(bktName);
+                // open & read bkt file, make and fill idx file; one that cannot be read gets an empty idx
+                List<Basket.IndexData> indexs = RecoveryIdxFromBkt(bktName) ?? new List<Basket.IndexData>();
 
                 // кол-во записей в файле индексов
                 Basket.FileHeaderIDX idxFileHeader = new Basket.FileHeaderIDX();
                 idxFileHeader.id = 0xF0000001u;
                 idxFileHeader.bid = (uint)bid;
-                // RecoveryIdxFromBkt returns null when the .bkt cannot be opened or its header is
-                // unreadable, and this line then throws.
                 idxFileHeader.count = (uint)indexs.Count;
 
                 // writing file
