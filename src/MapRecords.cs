@@ -122,7 +122,10 @@ namespace ExpertM4
 			this.MouseUp += new MouseEventHandler(OnMouseUp);
 
 			// DPI is read once here; later DPI changes are not seen.
-			dpi = this.CreateGraphics().DpiX;
+			using (System.Drawing.Graphics g = this.CreateGraphics())
+			{
+				dpi = g.DpiX;
+			}
 			dpiKoef = dpi / (dpiEtalon);
 
 			heightInfoArea = 0;
