@@ -258,6 +258,11 @@ namespace ExpertM4
 
 			// gBuffer exists only after a resize with a positive size, and every Draw path uses
 			// it.
+			if (bmpBuffer != null)
+			{
+				gBuffer.Dispose();
+				bmpBuffer.Dispose();
+			}
 			bmpBuffer = new System.Drawing.Bitmap(this.Width, this.Height, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
 			gBuffer = System.Drawing.Graphics.FromImage(bmpBuffer);
 			gBuffer.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
