@@ -91,6 +91,16 @@ namespace ExpertM4
 				components.Dispose();
 			}
 			base.Dispose(disposing);
+			// The buffer is released after base.Dispose, as losing focus there may still draw into it.
+			if (disposing)
+			{
+				timerMoveScroll.Dispose();
+				if (bmpBuffer != null)
+				{
+					gBuffer.Dispose();
+					bmpBuffer.Dispose();
+				}
+			}
 		}
 
 		private void InitializeComponent()
