@@ -194,7 +194,8 @@ namespace ExpertM4
 		/// <summary>
 		/// Runs on a thread-pool thread and posts the step to the context captured in the
 		/// constructor, so the window fields change only on that thread. Each tick moves the window
-		/// by needDelta until the next step would pass needWindowLeftTime, then stops the timer.
+		/// by needDelta until the next step would pass needWindowLeftTime or not move the window
+		/// (a zero step, or one lost to rounding to milliseconds), then stops the timer.
 		/// Ticks do not redraw; the shifted window appears at the next Draw.
 		/// </summary>
 		private void timerMoveScrollFunc(System.Object state)
@@ -203,7 +204,7 @@ namespace ExpertM4
 			sc.Post(delegate(System.Object o)
 			{
 				DateTimeMicrosecond bigTime = new DateTimeMicrosecond(windowLeftTime.GetDateTime().AddSeconds(needDelta));
-				if (bigTime <= needWindowLeftTime)
+				if ((bigTime > windowLeftTime) && (bigTime <= needWindowLeftTime))
 				{
 					windowLeftTime = bigTime;
 					windowRightTime = new DateTimeMicrosecond(windowRightTime.GetDateTime().AddSeconds(needDelta));
