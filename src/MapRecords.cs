@@ -361,6 +361,7 @@ namespace ExpertM4
 						brush = new System.Drawing.SolidBrush(System.Drawing.Color.DarkGreen);
 					}
 					gBuffer.FillRectangle(brush, x, heightInfoArea + 2, width, heightRecordsArea - 2);
+					brush.Dispose();
 				}
 			}
 		}
@@ -432,6 +433,7 @@ namespace ExpertM4
 						pos = xCenter - len / 2;
 						gBuffer.DrawString(s, font, new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(100, System.Drawing.Color.Blue)), pos, (System.Single)(y + h));
 					}
+					font.Dispose();
 					daysCount++;
 				} while (curPos <= this.Width);
 			}
@@ -481,6 +483,7 @@ namespace ExpertM4
 								gBuffer.DrawString(s, font, new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(100, System.Drawing.Color.Purple)),
 									pos, (System.Single)(y + hh));
 							}
+							font.Dispose();
 						}
 					}
 					hourCount++;
@@ -531,6 +534,7 @@ namespace ExpertM4
 								gBuffer.DrawString(s, font, new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(100, System.Drawing.Color.Green)),
 									pos, (System.Single)(y + hh));
 							}
+							font.Dispose();
 						}
 					}
 					minCount++;
@@ -562,6 +566,7 @@ namespace ExpertM4
 							System.Single pos = xs - len / 2;
 							gBuffer.DrawString(s, font, new System.Drawing.SolidBrush(System.Drawing.Color.Gray), pos,
 								(System.Single)(y + heightSmall + 0.5));
+							font.Dispose();
 						}
 					}
 					secCount++;
