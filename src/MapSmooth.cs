@@ -219,8 +219,9 @@ namespace ExpertM4
 
         public class TriangleMarker : GMapMarker
         {
-            public SolidBrush brush = new SolidBrush(Color.GreenYellow);
-            public Pen brushLine = new Pen(Color.Green);
+            // One brush and pen serve every triangle, so the many marks hold no handles of their own.
+            public static readonly SolidBrush brush = new SolidBrush(Color.GreenYellow);
+            public static readonly Pen brushLine = new Pen(Color.Green);
 
             public TriangleMarker(PointLatLng pos) : base(pos) { }
 
