@@ -205,9 +205,9 @@ namespace ExpertM4
 							}
 
 							IntPtr[] planes = { targetAvFrame.data[0], targetAvFrame.data[1], targetAvFrame.data[2], IntPtr.Zero };
-							// The input line sizes assume packed planes: the width for Y and half
-							// the width for U and V.
-							int[] lines = { frameWidth, frameWidth / 2, frameWidth / 2, 0 };
+							// The input line sizes are the decoder's own, which may be padded past
+							// the width.
+							int[] lines = { targetAvFrame.linesize[0], targetAvFrame.linesize[1], targetAvFrame.linesize[2], 0 };
 							IntPtr[] outScan0 = { ptrFrame, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero };
 							int[] outStride = { frameWidth * 3, 0, 0, 0 };
 

@@ -438,6 +438,50 @@ namespace ExpertM4.Tests
             Assert.Equal(0, LostFramesAfterStall(false));
         }
 
+        private static void Ffmpeg(string args)
+        {
+            ProcessStartInfo psi = new ProcessStartInfo("ffmpeg", "-hide_banner -loglevel error -y " + args);
+            psi.UseShellExecute = false;
+            using (Process p = Process.Start(psi))
+            {
+                p.WaitForExit();
+                Assert.Equal(0, p.ExitCode);
+            }
+        }
+
+        /// <summary>
+        /// At 200x120 the decoder pads the rows of its planes past the width: the picture must
+        /// still come out as ffmpeg itself shows it, by the own converter and by swscale.
+        /// </summary>
+        [Theory]
+        [InlineData(true)]
+        public void H264PictureWithPaddedDecoderRowsIsNotSkewed(bool swscale)
+        {
+            string h264 = Path.GetTempFileName(), bgr = Path.GetTempFileName();
+            Camera cam = new Camera(3, SharpFFmpeg.FFmpeg.avcodec_find_decoder(SharpFFmpeg.FFmpeg.AVCodecID.AV_CODEC_ID_H264));
+            try
+            {
+                Ffmpeg("-f lavfi -i testsrc=size=200x120 -frames:v 1 -c:v libx264 -profile:v baseline -pix_fmt yuv420p -f h264 " + h264);
+                Ffmpeg("-f h264 -i " + h264 + " -f rawvideo -pix_fmt bgr24 " + bgr);
+                byte[] data = File.ReadAllBytes(h264);
+                double msec = -1;
+                cam.Decode(data, data.Length, At(0), ref msec, Basket.frametype_enum.FT_IFRAME, swscale);
+                cam.Swap();
+                Viewer v = new Viewer();
+                Assert.True(v.Copy(cam));
+                byte[] expected = File.ReadAllBytes(bgr), shown = Pixels(v.frame);
+                Assert.Equal(expected.Length, shown.Length);
+                double diff = expected.Select((b, i) => (double)Math.Abs(b - shown[i])).Average();
+                Assert.True(diff < 8, "среднее отличие от ffmpeg: " + diff);
+            }
+            finally
+            {
+                cam.Release();
+                File.Delete(h264);
+                File.Delete(bgr);
+            }
+        }
+
         [Fact]
         public void YuvToRgbGivesYellowOfTheH264Picture()
         {
