@@ -175,12 +175,15 @@ namespace ExpertM4
                             int lumaSize = frameSize + chromaSize + chromaSize;
                             byte[] YUVExpSoft = new byte[lumaSize];
 
-                            // Each plane is copied as one block, which assumes rows are packed
-                            // with no padding. That is, the line size must equal the width, or
-                            // half of it for chroma.
-                            Marshal.Copy(targetAvFrame.data[0], YUVExpSoft, 0, frameSize);
-                            Marshal.Copy(targetAvFrame.data[1], YUVExpSoft, frameSize, chromaSize);
-                            Marshal.Copy(targetAvFrame.data[2], YUVExpSoft, frameSize + chromaSize, chromaSize);
+                            // The decoder may pad its rows past the width, so each plane is copied
+                            // row by row, stepping by the plane's line size.
+                            for (int y = 0; y < frameHeight; y++)
+                                Marshal.Copy(targetAvFrame.data[0] + y * targetAvFrame.linesize[0], YUVExpSoft, y * frameWidth, frameWidth);
+                            for (int y = 0; y < frameHeight / 2; y++)
+                            {
+                                Marshal.Copy(targetAvFrame.data[1] + y * targetAvFrame.linesize[1], YUVExpSoft, frameSize + y * (frameWidth / 2), frameWidth / 2);
+                                Marshal.Copy(targetAvFrame.data[2] + y * targetAvFrame.linesize[2], YUVExpSoft, frameSize + chromaSize + y * (frameWidth / 2), frameWidth / 2);
+                            }
 
 							// Three bytes per pixel. The result is copied straight to Scan0, which
 							// assumes the bitmap stride is exactly width * 3.

@@ -454,6 +454,7 @@ namespace ExpertM4.Tests
         /// still come out as ffmpeg itself shows it, by the own converter and by swscale.
         /// </summary>
         [Theory]
+        [InlineData(false)]
         [InlineData(true)]
         public void H264PictureWithPaddedDecoderRowsIsNotSkewed(bool swscale)
         {
