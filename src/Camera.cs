@@ -222,6 +222,7 @@ namespace ExpertM4
 							{
 								logger.Debug("sws_scale error r2 = {0}", r2);
 
+								b.UnlockBits(bmpData);
                                 SharpFFmpeg.FFmpeg.sws_freeContext(swsContext);
 								swsContext = IntPtr.Zero;
 								return;
