@@ -254,8 +254,8 @@ namespace ExpertM4
 				if (frameStream != null)
 				{
 					// GDI+ needs the source stream to stay open for the whole life of a Bitmap
-					// made from it. So the previous stream is closed only now, when the next frame
-					// replaces it.
+					// made from it. So the back buffer's stream is closed only now, when the next
+					// frame replaces its bitmap; Swap keeps each stream with its bitmap.
 					frameStream.Close();
 				}
 
@@ -387,10 +387,13 @@ namespace ExpertM4
 			lock (synchObj)
 			{
 				// The decoded back buffer becomes the display frame. The old display bitmap is
-				// handed back to the decoder for reuse.
+				// handed back to the decoder for reuse, each with the MJPEG stream it was made from.
 				Bitmap swap = frame;
 				frame = frame2;
 				frame2 = swap;
+				MemoryStream swapStream = frameStreamShown;
+				frameStreamShown = frameStream;
+				frameStream = swapStream;
 			}
 		}
 
@@ -434,6 +437,8 @@ namespace ExpertM4
 
 		// Буфер декодирования
 		MemoryStream frameStream;
+		// Буфер декодирования кадра для отображения
+		MemoryStream frameStreamShown;
 
 		// Таймштамп кадра
 		DateTimeMicrosecond timeStamp;
