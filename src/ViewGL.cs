@@ -139,6 +139,8 @@ namespace ExpertM4 {
 
 
 			GL.Disable(EnableCap.Blend);
+			// The colour stays current, so it is reset to white before the next camera quad.
+			GL.Color4(Color.White);
 
 			glView.SwapBuffers();
 		}

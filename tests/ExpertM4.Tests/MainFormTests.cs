@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using OpenTK.Graphics.OpenGL;
 using Xunit;
 
 namespace ExpertM4.Tests
@@ -49,6 +50,30 @@ namespace ExpertM4.Tests
             finally
             {
                 Close(form);
+            }
+        }
+
+        /// <summary>
+        /// The red quad of camera 0 must stay red on the second paint, after the overlay's colour.
+        /// The back buffer is read: llvmpipe under Xvfb keeps it after the swap.
+        /// </summary>
+        [Fact]
+        public void GlViewShowsCameraUntintedOnSecondPaint()
+        {
+            using (Form form = new Form { ClientSize = new System.Drawing.Size(400, 300) })
+            {
+                ViewGL view = new ViewGL(null, form);
+                form.Show();
+                Application.DoEvents();
+                view.Load();
+                view.Release();
+                MethodInfo paint = typeof(ViewGL).GetMethod("glView_Paint", BindingFlags.NonPublic | BindingFlags.Instance);
+                paint.Invoke(view, new object[] { null, null });
+                paint.Invoke(view, new object[] { null, null });
+                byte[] px = new byte[3];
+                GL.ReadBuffer(ReadBufferMode.Back);
+                GL.ReadPixels(200, 200, 1, 1, OpenTK.Graphics.OpenGL.PixelFormat.Rgb, PixelType.UnsignedByte, px);
+                Assert.Equal(new byte[] { 255, 0, 0 }, px);
             }
         }
 
