@@ -146,6 +146,7 @@ namespace ExpertM4 {
 		}
 
 		void OwnerResize(object sender, EventArgs e) {
+			glView.Size = owner.Size;
 			glView_Resize(sender, e);
 		}
 		void glView_Resize(object sender, EventArgs e) {

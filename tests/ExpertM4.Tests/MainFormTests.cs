@@ -53,6 +53,17 @@ namespace ExpertM4.Tests
             }
         }
 
+        [Fact]
+        public void GlViewFollowsItsOwnerResize()
+        {
+            using (Panel owner = new Panel { Size = new System.Drawing.Size(400, 300) })
+            {
+                new ViewGL(null, owner);
+                owner.Size = new System.Drawing.Size(640, 480);
+                Assert.Equal(owner.Size, owner.Controls[0].Size);
+            }
+        }
+
         /// <summary>
         /// The red quad of camera 0 must stay red on the second paint, after the overlay's colour.
         /// The back buffer is read: llvmpipe under Xvfb keeps it after the swap.
