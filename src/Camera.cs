@@ -199,9 +199,11 @@ namespace ExpertM4
                             double unused = 0;
 
 							// The conversion context depends on the frame size, so it is rebuilt
-							// whenever the stream resolution changes.
+							// whenever the stream resolution changes; the old one is freed first
+							// (sws_freeContext takes a null context too).
 							if (swsContext == IntPtr.Zero || swsContextWidth != frameWidth || swsContextHeight != frameHeight)
 							{
+                                SharpFFmpeg.FFmpeg.sws_freeContext(swsContext);
                                 swsContext = SharpFFmpeg.FFmpeg.sws_getContext(frameWidth, frameHeight, SharpFFmpeg.FFmpeg.AVPixelFormat_Custom.AV_PIX_FMT_YUV420P, frameWidth, frameHeight, SharpFFmpeg.FFmpeg.AVPixelFormat_Custom.AV_PIX_FMT_BGR24, 1, IntPtr.Zero, IntPtr.Zero, ref unused);
 								swsContextWidth = frameWidth;
 								swsContextHeight = frameHeight;
