@@ -104,11 +104,12 @@ namespace ExpertM4
 
 				Int32 got_picture = 0;
 
-				// The decoder gets 8 extra bytes past the packet data, but only sizeData bytes are
-				// copied in, so the tail is left unset.
-				IntPtr pData = Marshal.AllocHGlobal((Int32)sizeData + 8);
+				// The decoder gets 64 zeroed bytes past the packet data (AV_INPUT_BUFFER_PADDING_SIZE
+				// of FFmpeg 5), as it may read past the end.
+				IntPtr pData = Marshal.AllocHGlobal((Int32)sizeData + 64);
 				int bufsize = (int)sizeData;
 				Marshal.Copy(data, 0, pData, bufsize);
+				Marshal.Copy(new byte[64], 0, pData + bufsize, 64);
 
                 IntPtr paAvPacket = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(SharpFFmpeg.FFmpeg.AVPacket2)));
 				try
