@@ -54,6 +54,7 @@ namespace ExpertM4
 					if (pAVCodecContext != IntPtr.Zero)
 					{
                         SharpFFmpeg.FFmpeg.avcodec_close(pAVCodecContext);
+                        SharpFFmpeg.FFmpeg.avcodec_free_context(ref pAVCodecContext);
 						pAVCodecContext = IntPtr.Zero;
 					}
 				}
@@ -75,6 +76,7 @@ namespace ExpertM4
 			if (pAVCodecContext != IntPtr.Zero)
 			{
                 SharpFFmpeg.FFmpeg.avcodec_close(pAVCodecContext);
+                SharpFFmpeg.FFmpeg.avcodec_free_context(ref pAVCodecContext);
 				pAVCodecContext = IntPtr.Zero;
 			}
 

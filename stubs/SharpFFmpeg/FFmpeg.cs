@@ -85,6 +85,9 @@ namespace SharpFFmpeg
         public static extern int avcodec_close(IntPtr avctx);
 
         [DllImport(AVCODEC)]
+        public static extern void avcodec_free_context(ref IntPtr avctx);
+
+        [DllImport(AVCODEC)]
         public static extern void av_init_packet(IntPtr pkt);
 
         [DllImport(AVCODEC)]
