@@ -233,7 +233,8 @@ namespace ExpertM4 {
 						break;
 				}
 				
-				Graphics.FromImage(frame).Clear(bground);
+				using (Graphics g = Graphics.FromImage(frame))
+					g.Clear(bground);
 				nTexture = GL.GenTexture();
 				GL.BindTexture(TextureTarget.Texture2D, nTexture);                    // Select our Texture, so any upcoming texture commands will affect this texture.
 				GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureMinFilter, (int)TextureMagFilter.Linear);
