@@ -76,6 +76,10 @@ namespace ExpertM4 {
 
 		public void Release() {
 			timerRefresh.Stop();
+			this.owner.Resize -= OwnerResize;
+			foreach (ViewCamera viewCam in viewCams.Values)
+				viewCam.Release();
+			textRenderer.Dispose();
 		}
 		/// <summary>
 		/// Runs again on every resize so that one GL unit always maps to one pixel of the control.

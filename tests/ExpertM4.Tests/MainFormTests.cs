@@ -77,13 +77,13 @@ namespace ExpertM4.Tests
                 form.Show();
                 Application.DoEvents();
                 view.Load();
-                view.Release();
                 MethodInfo paint = typeof(ViewGL).GetMethod("glView_Paint", BindingFlags.NonPublic | BindingFlags.Instance);
                 paint.Invoke(view, new object[] { null, null });
                 paint.Invoke(view, new object[] { null, null });
                 byte[] px = new byte[3];
                 GL.ReadBuffer(ReadBufferMode.Back);
                 GL.ReadPixels(200, 200, 1, 1, OpenTK.Graphics.OpenGL.PixelFormat.Rgb, PixelType.UnsignedByte, px);
+                view.Release();
                 Assert.Equal(new byte[] { 255, 0, 0 }, px);
             }
         }
