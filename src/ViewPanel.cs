@@ -62,7 +62,8 @@ namespace ExpertM4
 
                 if (frame == null)
                 {
-                    e.Graphics.FillRectangle(new SolidBrush(Color.DarkOliveGreen), 0, 0, pp.Width, pp.Height);
+                    using (SolidBrush brush = new SolidBrush(Color.DarkOliveGreen))
+                        e.Graphics.FillRectangle(brush, 0, 0, pp.Width, pp.Height);
                     return;
                 }
 
@@ -186,6 +187,9 @@ namespace ExpertM4
                 graphics.DrawString(text, font, brushBG, x + 1, y + 1);
                 graphics.DrawString(text, font, brushBG, x - 1, y + 1);
                 graphics.DrawString(text, font, brush, x, y);
+                // Callers pass new brushes for every line, so they are disposed here.
+                brush.Dispose();
+                brushBG.Dispose();
             }
 
             public int camNum;                                  // Порядковый номер камеры.
