@@ -300,9 +300,14 @@ namespace ExpertM4
             }
             set
             {
-                // A new user scale takes effect on the layout at once. Each ViewCam's own scale is
-                // replaced only when its next frame is copied.
+                // A new user scale takes effect on the layout at once: each ViewCam that has a
+                // frame takes it, or its frame's own scale when it is null, as the timer does.
                 userFrameScale = value;
+                foreach (ViewCam camera in viewCams)
+                {
+                    if (camera.frame != null)
+                        camera.scale = value ?? (camera.frame.Width == 704 && camera.frame.Height == 576 ? 0.8 : (double)camera.frame.Height / (double)camera.frame.Width);
+                }
                 OwnerResize(this, EventArgs.Empty);
             }
         }
