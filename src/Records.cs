@@ -273,7 +273,11 @@ namespace ExpertM4
                     records.Add(record);
                     record = null;
 
-                    do { fileI++; } while (fileI < filesIdx.Count && filesIdx[fileI].indexs.Count == 0);
+                    do
+                    {
+                        fileI++;
+                    }
+                    while (fileI < filesIdx.Count && filesIdx[fileI].indexs.Count == 0);
                     frameI = 0;
                     if (fileI >= filesIdx.Count) break;
                     continue;

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 using ExpertM4;
 using ExpertM4.Recorder;
@@ -164,10 +166,10 @@ namespace ExpertM4.Tests
                 Sound sound = at.sounds[1];
                 // 0.2 s of 16-bit stereo, the default format, at 8000 Hz, blocks stamped 0.2 s apart
                 byte[] block = new byte[6400];
-                IntPtr ptr = System.Runtime.InteropServices.Marshal.AllocHGlobal(block.Length);
+                IntPtr ptr = Marshal.AllocHGlobal(block.Length);
                 sound.Decode(block, ptr, block.Length, 8000, new Common.DateTimeMicrosecond(1000, 0));
                 sound.Decode(block, ptr, block.Length, 8000, new Common.DateTimeMicrosecond(1000, 200000));
-                System.Runtime.InteropServices.Marshal.FreeHGlobal(ptr);
+                Marshal.FreeHGlobal(ptr);
 
                 Assert.Equal(200000u, sound.timeBlockFactUSecLast);
                 Assert.Equal(0, sound.timeUnsyncBetwenSmpleAndReal);
@@ -187,7 +189,7 @@ namespace ExpertM4.Tests
             {
                 Sound sound = at.sounds[1];
                 // the lock that Decode and Execute hold while they move buffers between the lists
-                object bufListLock = typeof(Sound).GetField("bufListLock", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(sound);
+                object bufListLock = typeof(Sound).GetField("bufListLock", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sound);
                 Thread reset = new Thread(sound.Reset);
                 lock (bufListLock)
                 {
