@@ -25,7 +25,7 @@ namespace ExpertM4
         /// <summary>
         /// BKT файл корзины
         /// </summary>
-        private const uint BKT_HEADER_ID = 0xC0000001;
+        public const uint BKT_HEADER_ID = 0xC0000001;
 
         #region Read
         /// <summary>

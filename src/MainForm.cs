@@ -562,7 +562,7 @@ namespace ExpertM4
                         idxLoadError.Add(f);
 
                         fi = new Records.FileIDX();
-                        fi.fileHeader.id = 0xF0000001;
+                        fi.fileHeader.id = Basket.IDX_HEADER_ID;
                         fi.fileHeader.bid = f;
                         fi.fileHeader.count = 0;
                         fi.indexs = null;

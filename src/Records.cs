@@ -467,9 +467,8 @@ namespace ExpertM4
             // заголовок
             {
                 Basket.FileHeaderBktmgrUDF fileHeader = new Basket.FileHeaderBktmgrUDF();
-                // Fixed magic values for the header and entry kinds are written as the loaders
-                // expect them.
-                fileHeader.id = 0xB0000001u;
+                // The header and entry ids are written as the loaders expect them.
+                fileHeader.id = Basket.UDF_HEADER_ID;
                 fileHeader.bkt_count = (uint)lbid.Count;
                 int szFileHeader = Marshal.SizeOf(fileHeader);
                 IntPtr headerP = Marshal.AllocHGlobal(szFileHeader);
@@ -488,7 +487,7 @@ namespace ExpertM4
                     byte[] recordBuf = new byte[szRecord];
                     foreach (int bid in lbid)
                     {
-                        record.id = 0xB0000002u;
+                        record.id = Basket.UDF_DATAHEADER_ID;
                         record.bid = (uint)bid;
                         record.save_flag = Basket.save_flag_enum.SF_FULL;
                         Marshal.StructureToPtr(record, recordP, true);
@@ -540,7 +539,7 @@ namespace ExpertM4
 
                 // кол-во записей в файле индексов
                 Basket.FileHeaderIDX idxFileHeader = new Basket.FileHeaderIDX();
-                idxFileHeader.id = 0xF0000001u;
+                idxFileHeader.id = Basket.IDX_HEADER_ID;
                 idxFileHeader.bid = (uint)bid;
                 idxFileHeader.count = (uint)indexs.Count;
 

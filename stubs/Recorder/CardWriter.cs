@@ -64,7 +64,7 @@ namespace ExpertM4.Recorder
                 using (var fs = new FileStream(Path.Combine(dir, string.Format("{0:00000000}.bkt", bid)), FileMode.Create, FileAccess.Write))
                 {
                     var fileHeader = new Basket.FileHeaderBKT();
-                    fileHeader.id = 0xC0000001;
+                    fileHeader.id = Basket.BKT_HEADER_ID;
                     fileHeader.bid = bid;
                     fileHeader.ts = TsName(ticks[first]);
                     fileHeader.save_flag = current ? Basket.save_flag_enum.SF_USYNG : Basket.save_flag_enum.SF_FULL;
