@@ -175,23 +175,23 @@ namespace ExpertM4
                             // 640x480: Y is 307200 bytes, U and V are 76800 each, 460800 in all.
                             int frameSize = b.Width * b.Height;
                             int chromaSize = frameSize / 4;
-                            int lumaSize = frameSize + chromaSize + chromaSize;
-                            byte[] YUVExpSoft = new byte[lumaSize];
+                            int yuvSize = frameSize + chromaSize + chromaSize;
+                            byte[] yuvData = new byte[yuvSize];
 
                             // The decoder may pad its rows past the width, so each plane is copied
                             // row by row, stepping by the plane's line size.
                             for (int y = 0; y < frameHeight; y++)
-                                Marshal.Copy(targetAvFrame.data[0] + y * targetAvFrame.linesize[0], YUVExpSoft, y * frameWidth, frameWidth);
+                                Marshal.Copy(targetAvFrame.data[0] + y * targetAvFrame.linesize[0], yuvData, y * frameWidth, frameWidth);
                             for (int y = 0; y < frameHeight / 2; y++)
                             {
-                                Marshal.Copy(targetAvFrame.data[1] + y * targetAvFrame.linesize[1], YUVExpSoft, frameSize + y * (frameWidth / 2), frameWidth / 2);
-                                Marshal.Copy(targetAvFrame.data[2] + y * targetAvFrame.linesize[2], YUVExpSoft, frameSize + chromaSize + y * (frameWidth / 2), frameWidth / 2);
+                                Marshal.Copy(targetAvFrame.data[1] + y * targetAvFrame.linesize[1], yuvData, frameSize + y * (frameWidth / 2), frameWidth / 2);
+                                Marshal.Copy(targetAvFrame.data[2] + y * targetAvFrame.linesize[2], yuvData, frameSize + chromaSize + y * (frameWidth / 2), frameWidth / 2);
                             }
 
 							// Three bytes per pixel. The result is copied straight to Scan0, which
 							// assumes the bitmap stride is exactly width * 3.
 							byte[] c = new byte[b.Width * b.Height * 3];
-							Common.YUV420_To_Rgb_3(YUVExpSoft, frameWidth, frameHeight, c);
+							Common.YUV420_To_Rgb_3(yuvData, frameWidth, frameHeight, c);
 
 							Marshal.Copy(c, 0, ptrFrame, b.Width * b.Height * 3);
 						}

@@ -113,22 +113,22 @@ namespace ExpertM4
 
                 for (int xx = 0; xx < dwWidth; ++xx)
                 {
-                    double tricolorY = pSrc[nOffsetY + tmpYY + xx];
-                    double tricolorU = pSrc[nOffsetU + tmpY1 + xx / 2];
-                    double tricolorV = pSrc[nOffsetV + tmpY1 + xx / 2];
+                    double y = pSrc[nOffsetY + tmpYY + xx];
+                    double u = pSrc[nOffsetU + tmpY1 + xx / 2];
+                    double v = pSrc[nOffsetV + tmpY1 + xx / 2];
 
 
-                    double tricolorB = 0, tricolorG = 0, tricolorR = 0;
+                    double b = 0, g = 0, r = 0;
 
                     // Full-range coefficients: Y is used as is and U, V are centred at 128.
-                    tricolorB = (tricolorY + 1.772 * (tricolorU - 128));
-                    tricolorG = tricolorY - 0.34414 * (tricolorU - 128) - 0.71414 * (tricolorV - 128);
-                    tricolorR = (tricolorY + 1.402 * (tricolorV - 128));
+                    b = (y + 1.772 * (u - 128));
+                    g = y - 0.34414 * (u - 128) - 0.71414 * (v - 128);
+                    r = (y + 1.402 * (v - 128));
 
                     // Bytes are written in B, G, R order, the order a 24-bit GDI+ bitmap expects.
-                    pDst[tmpDest_Addr + xx * 3] = (byte)(tricolorB < 0 ? 0 : (tricolorB > 255 ? 255 : tricolorB));//b
-                    pDst[tmpDest_Addr + xx * 3 + 1] = (byte)(tricolorG < 0 ? 0 : (tricolorG > 255 ? 255 : tricolorG));//g
-                    pDst[tmpDest_Addr + xx * 3 + 2] = (byte)(tricolorR < 0 ? 0 : (tricolorR > 255 ? 255 : tricolorR));//r
+                    pDst[tmpDest_Addr + xx * 3] = (byte)(b < 0 ? 0 : (b > 255 ? 255 : b));//b
+                    pDst[tmpDest_Addr + xx * 3 + 1] = (byte)(g < 0 ? 0 : (g > 255 ? 255 : g));//g
+                    pDst[tmpDest_Addr + xx * 3 + 2] = (byte)(r < 0 ? 0 : (r > 255 ? 255 : r));//r
                 }
             }
         }
@@ -465,25 +465,25 @@ namespace ExpertM4
 
                 for (int xx = 0; xx < dwWidth / 2; ++xx)
                 {
-                    Byte fYBlue00 = pSrc[tmpYY + xx * 2];
-                    pDst[tmpDest_Addr + xx * 2 * 3] = fYBlue00;//B
-                    pDst[tmpDest_Addr + xx * 2 * 3 + 1] = fYBlue00;//G
-                    pDst[tmpDest_Addr + xx * 2 * 3 + 2] = fYBlue00;//R
+                    Byte y00 = pSrc[tmpYY + xx * 2];
+                    pDst[tmpDest_Addr + xx * 2 * 3] = y00;//B
+                    pDst[tmpDest_Addr + xx * 2 * 3 + 1] = y00;//G
+                    pDst[tmpDest_Addr + xx * 2 * 3 + 2] = y00;//R
 
-                    Byte fYBlue10 = pSrc[tmpYY1 + xx * 2];
-                    pDst[tmpDest_Addr_1 + xx * 2 * 3] = fYBlue10;//B
-                    pDst[tmpDest_Addr_1 + xx * 2 * 3 + 1] = fYBlue10;//G
-                    pDst[tmpDest_Addr_1 + xx * 2 * 3 + 2] = fYBlue10;//R
+                    Byte y10 = pSrc[tmpYY1 + xx * 2];
+                    pDst[tmpDest_Addr_1 + xx * 2 * 3] = y10;//B
+                    pDst[tmpDest_Addr_1 + xx * 2 * 3 + 1] = y10;//G
+                    pDst[tmpDest_Addr_1 + xx * 2 * 3 + 2] = y10;//R
 
-                    Byte fYBlue01 = pSrc[tmpYY + xx * 2 + 1];
-                    pDst[tmpDest_Addr + (xx * 2 + 1) * 3] = fYBlue01;//B
-                    pDst[tmpDest_Addr + (xx * 2 + 1) * 3 + 1] = fYBlue01;//G
-                    pDst[tmpDest_Addr + (xx * 2 + 1) * 3 + 2] = fYBlue01;//R
+                    Byte y01 = pSrc[tmpYY + xx * 2 + 1];
+                    pDst[tmpDest_Addr + (xx * 2 + 1) * 3] = y01;//B
+                    pDst[tmpDest_Addr + (xx * 2 + 1) * 3 + 1] = y01;//G
+                    pDst[tmpDest_Addr + (xx * 2 + 1) * 3 + 2] = y01;//R
 
-                    Byte fYBlue11 = pSrc[tmpYY1 + xx * 2 + 1];
-                    pDst[tmpDest_Addr_1 + (xx * 2 + 1) * 3] = fYBlue11;//B
-                    pDst[tmpDest_Addr_1 + (xx * 2 + 1) * 3 + 1] = fYBlue11;//G
-                    pDst[tmpDest_Addr_1 + (xx * 2 + 1) * 3 + 2] = fYBlue11;//R
+                    Byte y11 = pSrc[tmpYY1 + xx * 2 + 1];
+                    pDst[tmpDest_Addr_1 + (xx * 2 + 1) * 3] = y11;//B
+                    pDst[tmpDest_Addr_1 + (xx * 2 + 1) * 3 + 1] = y11;//G
+                    pDst[tmpDest_Addr_1 + (xx * 2 + 1) * 3 + 2] = y11;//R
                 }
             }
 

@@ -86,7 +86,7 @@ namespace ExpertM4
             this.tsmiLine2 = new System.Windows.Forms.ToolStripSeparator();
             this.tsmiPerf_ShowDebugInfo = new System.Windows.Forms.ToolStripMenuItem();
             this.panelGlobal = new System.Windows.Forms.Panel();
-            this.splitContainerGloba = new System.Windows.Forms.SplitContainer();
+            this.splitContainerMap = new System.Windows.Forms.SplitContainer();
             this.MainMap = new ExpertM4.MapGeo();
             ((System.ComponentModel.ISupportInitialize)(this.splitContainerGlobal)).BeginInit();
             this.splitContainerGlobal.Panel2.SuspendLayout();
@@ -97,10 +97,10 @@ namespace ExpertM4
             this.pGroupButton1.SuspendLayout();
             this.toolStrip.SuspendLayout();
             this.panelGlobal.SuspendLayout();
-            ((System.ComponentModel.ISupportInitialize)(this.splitContainerGloba)).BeginInit();
-            this.splitContainerGloba.Panel1.SuspendLayout();
-            this.splitContainerGloba.Panel2.SuspendLayout();
-            this.splitContainerGloba.SuspendLayout();
+            ((System.ComponentModel.ISupportInitialize)(this.splitContainerMap)).BeginInit();
+            this.splitContainerMap.Panel1.SuspendLayout();
+            this.splitContainerMap.Panel2.SuspendLayout();
+            this.splitContainerMap.SuspendLayout();
             this.SuspendLayout();
             // 
             // timerPositionUpdate
@@ -631,23 +631,23 @@ namespace ExpertM4
             this.panelGlobal.Size = new System.Drawing.Size(642, 540);
             this.panelGlobal.TabIndex = 15;
             // 
-            // splitContainerGloba
+            // splitContainerMap
             // 
-            this.splitContainerGloba.Dock = System.Windows.Forms.DockStyle.Fill;
-            this.splitContainerGloba.FixedPanel = System.Windows.Forms.FixedPanel.Panel2;
-            this.splitContainerGloba.Location = new System.Drawing.Point(0, 25);
-            this.splitContainerGloba.Name = "splitContainerGloba";
+            this.splitContainerMap.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.splitContainerMap.FixedPanel = System.Windows.Forms.FixedPanel.Panel2;
+            this.splitContainerMap.Location = new System.Drawing.Point(0, 25);
+            this.splitContainerMap.Name = "splitContainerMap";
             // 
-            // splitContainerGloba.Panel1
+            // splitContainerMap.Panel1
             // 
-            this.splitContainerGloba.Panel1.Controls.Add(this.panelGlobal);
+            this.splitContainerMap.Panel1.Controls.Add(this.panelGlobal);
             // 
-            // splitContainerGloba.Panel2
+            // splitContainerMap.Panel2
             // 
-            this.splitContainerGloba.Panel2.Controls.Add(this.MainMap);
-            this.splitContainerGloba.Size = new System.Drawing.Size(899, 540);
-            this.splitContainerGloba.SplitterDistance = 642;
-            this.splitContainerGloba.TabIndex = 16;
+            this.splitContainerMap.Panel2.Controls.Add(this.MainMap);
+            this.splitContainerMap.Size = new System.Drawing.Size(899, 540);
+            this.splitContainerMap.SplitterDistance = 642;
+            this.splitContainerMap.TabIndex = 16;
             // 
             // MainMap
             // 
@@ -662,7 +662,7 @@ namespace ExpertM4
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(899, 565);
-            this.Controls.Add(this.splitContainerGloba);
+            this.Controls.Add(this.splitContainerMap);
             this.Controls.Add(this.toolStrip);
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.KeyPreview = true;
@@ -684,10 +684,10 @@ namespace ExpertM4
             this.toolStrip.ResumeLayout(false);
             this.toolStrip.PerformLayout();
             this.panelGlobal.ResumeLayout(false);
-            this.splitContainerGloba.Panel1.ResumeLayout(false);
-            this.splitContainerGloba.Panel2.ResumeLayout(false);
-            ((System.ComponentModel.ISupportInitialize)(this.splitContainerGloba)).EndInit();
-            this.splitContainerGloba.ResumeLayout(false);
+            this.splitContainerMap.Panel1.ResumeLayout(false);
+            this.splitContainerMap.Panel2.ResumeLayout(false);
+            ((System.ComponentModel.ISupportInitialize)(this.splitContainerMap)).EndInit();
+            this.splitContainerMap.ResumeLayout(false);
             this.ResumeLayout(false);
             this.PerformLayout();
 
@@ -744,7 +744,7 @@ namespace ExpertM4
         private System.Windows.Forms.ToolStripMenuItem tsmiSoundFormat_G711_MuLaw;
         private System.Windows.Forms.ToolStripMenuItem tsmiSoundFormat_G711_ALaw;
         private System.Windows.Forms.ToolStripMenuItem tsmiSoundFormat_PCM_16bit;
-        private System.Windows.Forms.SplitContainer splitContainerGloba;
+        private System.Windows.Forms.SplitContainer splitContainerMap;
         private System.Windows.Forms.ToolStripSeparator tsmiLine1;
         private System.Windows.Forms.ToolStripMenuItem tsmiShowMap;
         private System.Windows.Forms.ToolStripMenuItem tsmiMapProviders;

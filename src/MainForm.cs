@@ -650,7 +650,7 @@ namespace ExpertM4
             List<Records.Record> allRecs = Records.ComputeRecordList(filesIDX, pathDir);
             if (!(allRecs == null))
             {
-                this.mapRecords.Assing(allRecs, filesIDX);
+                this.mapRecords.Assign(allRecs, filesIDX);
 
                 // fileNames is built from the rotated list, so file numbers used by mapRecords,
                 // StreamManager and SetPosition all refer to the same order.
@@ -952,11 +952,11 @@ namespace ExpertM4
             // so the video area keeps its size. The width is taken before collapsing and after
             // expanding, while Panel2 still has its map width.
             if (!this.tsmiShowMap.Checked && this.WindowState != FormWindowState.Maximized)
-                this.Width -= this.splitContainerGloba.Panel2.Width;
+                this.Width -= this.splitContainerMap.Panel2.Width;
  
-            this.splitContainerGloba.Panel2Collapsed = !this.tsmiShowMap.Checked;
+            this.splitContainerMap.Panel2Collapsed = !this.tsmiShowMap.Checked;
             if (this.tsmiShowMap.Checked && this.WindowState != FormWindowState.Maximized)
-                this.Width += this.splitContainerGloba.Panel2.Width;
+                this.Width += this.splitContainerMap.Panel2.Width;
 
             // Coordinates are loaded only once data is open and none are loaded yet.
             if (this.fileNames != null && this.tsmiShowMap.Checked && this.MainMap.Coordinates == null)

@@ -203,10 +203,10 @@ namespace ExpertM4
 			System.Threading.SynchronizationContext sc = (System.Threading.SynchronizationContext)state;
 			sc.Post(delegate(System.Object o)
 			{
-				DateTimeMicrosecond bigTime = new DateTimeMicrosecond(windowLeftTime.GetDateTime().AddSeconds(needDelta));
-				if ((bigTime > windowLeftTime) && (bigTime <= needWindowLeftTime))
+				DateTimeMicrosecond newLeftTime = new DateTimeMicrosecond(windowLeftTime.GetDateTime().AddSeconds(needDelta));
+				if ((newLeftTime > windowLeftTime) && (newLeftTime <= needWindowLeftTime))
 				{
-					windowLeftTime = bigTime;
+					windowLeftTime = newLeftTime;
 					windowRightTime = new DateTimeMicrosecond(windowRightTime.GetDateTime().AddSeconds(needDelta));
 					posTimeSroll += needDelta;
 				}
@@ -231,7 +231,7 @@ namespace ExpertM4
 		/// The first record's start and the last record's end set the span, so records must be in
 		/// time order. An empty list throws on records[0]. This resets to the whole range.
 		/// </summary>
-		public void Assing(List<Record> records, List<FileIDX> fileIdxs)
+		public void Assign(List<Record> records, List<FileIDX> fileIdxs)
 		{
 			this.records = records;
 			this.fileIdxs = fileIdxs;
@@ -759,7 +759,7 @@ namespace ExpertM4
 		/// Within the record that holds the time, this returns the file and index entry with ts
 		/// &lt;= time &lt; next ts. The next entry may be the first one of the following file in
 		/// the same record. A time in a gap falls back to the start of the first later record. A
-		/// time after all records returns false. Assing must have been called first.
+		/// time after all records returns false. Assign must have been called first.
 		/// </summary>
 		public System.Boolean FindPositionFromTime(DateTimeMicrosecond fromFirstTime, ref System.Int32 fnil, ref System.Int64 fp,
 			ref System.Collections.Generic.Dictionary<int, int> camFN, ref System.Collections.Generic.Dictionary<int, long> camFP)
@@ -981,12 +981,12 @@ namespace ExpertM4
 
 					System.Int32 fileNumInList = -1;
 					System.Int64 filePos = -1;
-					Dictionary<int, int> camatiFileNumInList = new Dictionary<int, int>();
-					Dictionary<int, long> camatiFilePos = new Dictionary<int, long>();
-					if (FindPositionFromTime(fromFirstTime, ref fileNumInList, ref filePos, ref camatiFileNumInList, ref camatiFilePos))
+					Dictionary<int, int> camFileNumInList = new Dictionary<int, int>();
+					Dictionary<int, long> camFilePos = new Dictionary<int, long>();
+					if (FindPositionFromTime(fromFirstTime, ref fileNumInList, ref filePos, ref camFileNumInList, ref camFilePos))
 					{
 						OnSetPosition(fileNumInList, filePos,
-							fromFirstTime, camatiFileNumInList, camatiFilePos);
+							fromFirstTime, camFileNumInList, camFilePos);
 					}
 				}
 				moveWas = false;

@@ -159,10 +159,10 @@ namespace ExpertM4
             for (int i = 0; i < route.LocalPoints.Count; i++)
             {
                 GPoint t = route.LocalPoints[i];
-                double ax = t.X - p.X;
-                double ay = t.Y - p.Y;
-                double az = ax * ax + ay * ay;
-                if (az <= radius2)
+                double dx = t.X - p.X;
+                double dy = t.Y - p.Y;
+                double distSquared = dx * dx + dy * dy;
+                if (distSquared <= radius2)
                 {
                     ret.Add(i);
 
@@ -184,10 +184,10 @@ namespace ExpertM4
             for (int i = 0; i < routeOldTime.LocalPoints.Count; i++)
             {
                 GPoint t = routeOldTime.LocalPoints[i];
-                double ax = t.X - p.X;
-                double ay = t.Y - p.Y;
-                double az = ax * ax + ay * ay;
-                if (az <= radius2)
+                double dx = t.X - p.X;
+                double dy = t.Y - p.Y;
+                double distSquared = dx * dx + dy * dy;
+                if (distSquared <= radius2)
                 {
                     ret.Add(i);
 
@@ -206,14 +206,14 @@ namespace ExpertM4
         public class CircleMarker : GMapMarker
         {
             public SolidBrush brush = new SolidBrush(Color.Green);
-            public Pen brushLine = new Pen(Color.DarkGreen);
+            public Pen pen = new Pen(Color.DarkGreen);
 
             public CircleMarker(PointLatLng pos) : base(pos) { }
             public override void OnRender(Graphics g)
             {
                 // The 5-pixel circle is offset by 2, so it sits centred on the position.
                 g.FillEllipse(brush, LocalPosition.X - 2, LocalPosition.Y - 2, 5, 5);
-                g.DrawEllipse(brushLine, LocalPosition.X - 2, LocalPosition.Y - 2, 5, 5);
+                g.DrawEllipse(pen, LocalPosition.X - 2, LocalPosition.Y - 2, 5, 5);
             }
         }
 
@@ -221,7 +221,7 @@ namespace ExpertM4
         {
             // One brush and pen serve every triangle, so the many marks hold no handles of their own.
             public static readonly SolidBrush brush = new SolidBrush(Color.GreenYellow);
-            public static readonly Pen brushLine = new Pen(Color.Green);
+            public static readonly Pen pen = new Pen(Color.Green);
 
             public TriangleMarker(PointLatLng pos) : base(pos) { }
 
@@ -236,7 +236,7 @@ namespace ExpertM4
                 points[2] = new Point(LocalPosition.X - 5, LocalPosition.Y - 16 - 1);
 
                 g.FillPolygon(brush, points);
-                g.DrawPolygon(brushLine, points);
+                g.DrawPolygon(pen, points);
             }
 
         }

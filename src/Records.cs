@@ -283,10 +283,10 @@ namespace ExpertM4
                     continue;
                 }
 
-                Common.DateTimeMicrosecond model_ChkTS = new Common.DateTimeMicrosecond(filesIdx[fileI].indexs[frameI].ts);
+                Common.DateTimeMicrosecond frameTime = new Common.DateTimeMicrosecond(filesIdx[fileI].indexs[frameI].ts);
 
                 // новая запись после обрыва
-                if (Math.Abs((model_ChkTS - prevTime).TotalSeconds) > brokenRecordsTimeSec)
+                if (Math.Abs((frameTime - prevTime).TotalSeconds) > brokenRecordsTimeSec)
                 {
                     record.endTime = prevTime;
                     record.endIndexNumFileInList = prevFileI;
@@ -300,7 +300,7 @@ namespace ExpertM4
                 }
                 else
                 {
-                    prevTime = model_ChkTS;
+                    prevTime = frameTime;
                     prevFileI = fileI;
                     prevFrameI = frameI;
 

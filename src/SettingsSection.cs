@@ -19,10 +19,10 @@ namespace ExpertM4 {
 			ConfigurationManager.RefreshSection(SectionName);
 		}
 		public static SettingsSection GetConfig() {
-			var wall = ConfigurationManager.GetSection(SectionName) as SettingsSection;
+			var section = ConfigurationManager.GetSection(SectionName) as SettingsSection;
 			// A missing section, or one of another type, yields an instance with all defaults,
 			// never null.
-			return wall ?? new SettingsSection();
+			return section ?? new SettingsSection();
 		}
 
 		/// <summary>

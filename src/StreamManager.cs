@@ -189,9 +189,9 @@ namespace ExpertM4
             foreach (VideoThread vt in videoThreads) vt.EnableDecodeCams(cams);
         }
 
-        public void DisableDecodeSounds(List<Int32> channles)
+        public void DisableDecodeSounds(List<Int32> channels)
         {
-            foreach (AudioThread at in audioThreads) at.DisableDecodeSounds(channles);
+            foreach (AudioThread at in audioThreads) at.DisableDecodeSounds(channels);
         }
 
         public void EnableDecodeSounds(List<Int32> channels)

@@ -70,9 +70,9 @@ namespace ExpertM4.Tests
         {
             List<Records.FileIDX> filesIDX = LoadIdxFiles(dir);
             MapRecords mapRecords = new MapRecords();
-            // Assing draws into the buffer that the first resize creates.
+            // Assign draws into the buffer that the first resize creates.
             mapRecords.Size = new System.Drawing.Size(400, 60);
-            mapRecords.Assing(Records.ComputeRecordList(filesIDX, dir), filesIDX);
+            mapRecords.Assign(Records.ComputeRecordList(filesIDX, dir), filesIDX);
             FindPosFromTimeForm form = new FindPosFromTimeForm(mapRecords);
             form.findTime = findTime;
             return form;

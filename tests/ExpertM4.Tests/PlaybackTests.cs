@@ -136,7 +136,7 @@ namespace ExpertM4.Tests
             MapRecords mapRecords = new MapRecords();
             // буфер рисования шкалы создаётся при изменении размера
             mapRecords.Size = new Size(800, 100);
-            mapRecords.Assing(Records.ComputeRecordList(card.filesIDX, card.dir), card.filesIDX);
+            mapRecords.Assign(Records.ComputeRecordList(card.filesIDX, card.dir), card.filesIDX);
             int fn = -1;
             long fp = -1;
             Dictionary<int, int> camFN = new Dictionary<int, int>();
