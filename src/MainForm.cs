@@ -365,7 +365,7 @@ namespace ExpertM4
 
 
                 
-            if (!(dt == default(Common.DateTimeMicrosecond)))
+            if (dt != null)
             {
                 this.mapRecords.UpdateTime(dt);
             }
@@ -568,7 +568,7 @@ namespace ExpertM4
                         fi.indexs = null;
                     }
                     filesIDX.Add(fi);
-                    if (!(fi == null))
+                    if (fi != null)
                         logger.Debug("Загружен и добавлен индексный файл {0:00000000}.idx", f);
                 }
 
@@ -648,7 +648,7 @@ namespace ExpertM4
             }
 
             List<Records.Record> allRecs = Records.ComputeRecordList(filesIDX, pathDir);
-            if (!(allRecs == null))
+            if (allRecs != null)
             {
                 this.mapRecords.Assign(allRecs, filesIDX);
 

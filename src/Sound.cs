@@ -47,20 +47,7 @@ namespace ExpertM4
         {
             get
             {
-                bool a = false;
-                Int32 v;
-
-                try
-                {
-                    System.Threading.Monitor.Enter(soundActiveBufCount_SynchObj, ref a);
-                    v = soundActiveBufCount;
-                }
-                finally
-                {
-                    if (a) System.Threading.Monitor.Exit(soundActiveBufCount_SynchObj);
-                }
-                
-                return v;
+                lock (soundActiveBufCount_SynchObj) return soundActiveBufCount;
             }
         }
 
@@ -151,12 +138,8 @@ namespace ExpertM4
 
             Int32 bufferAudio = -1;
 
-            bool a1 = false;
-
-            try
+            lock (bufListLock)
             {
-                System.Threading.Monitor.Enter(bufListLock, ref a1);
-
                 // Buffers move from the free list to the play list under one lock, because Execute
                 // moves them back on another thread.
                 if (this.bufferNeedFilling.Count > 0)
@@ -164,10 +147,6 @@ namespace ExpertM4
                     bufferAudio = bufferNeedFilling[0];
                     bufferNeedFilling.RemoveAt(0);
                 }
-            }
-            finally
-            {
-                if (a1) System.Threading.Monitor.Exit(bufListLock);
             }
             
             // When all 64 buffers are queued the block is dropped, not waited on.
@@ -179,18 +158,11 @@ namespace ExpertM4
 
             AL.BufferData(bufferAudio, soundFormat, ptrData, (Int32)sizeData, frequrency);
 
-            bool a2 = false;
-            try
+            lock (bufListLock)
             {
-                System.Threading.Monitor.Enter(bufListLock, ref a2);
-                
                 AL.SourceQueueBuffer(sourceAudio, bufferAudio);
                 
                 bufferPlay.Add(bufferAudio);
-            }
-            finally
-            {
-                if (a2) System.Threading.Monitor.Exit(bufListLock);
             }
 
             ALSourceState source_state = AL.GetSourceState(sourceAudio);
@@ -209,12 +181,8 @@ namespace ExpertM4
             Int32 BufferCountProcessed = 0;
             Int32 BufferCountQueued = 0;
 
-            bool a = false;
-
-            try
+            lock (bufListLock)
             {
-                System.Threading.Monitor.Enter(bufListLock, ref a);
-
                 AL.GetSource(sourceAudio, ALGetSourcei.BuffersProcessed, out BufferCountProcessed);
                 AL.GetSource(sourceAudio, ALGetSourcei.BuffersQueued, out BufferCountQueued);
 
@@ -230,17 +198,10 @@ namespace ExpertM4
 
                     this.bufferPlay.RemoveRange(0, BufferCountProcessed);
 
-                    bool b = false;
-
-                    try
+                    lock (soundEmptyBufCount_SynchObj)
                     {
-                        System.Threading.Monitor.Enter(soundEmptyBufCount_SynchObj, ref b);
                         // Counts only when playback has run out of data, i.e. an underrun.
                         if (AL.GetSourceState(sourceAudio) == ALSourceState.Stopped) soundEmptyBufCount++;
-                    }
-                    finally
-                    {
-                        if (b) System.Threading.Monitor.Exit(soundEmptyBufCount_SynchObj);
                     }
                 }
 
@@ -248,20 +209,10 @@ namespace ExpertM4
 
                 AL.GetSource(sourceAudio, ALGetSourcei.BuffersQueued, out BufferCountQueued);
 
-                bool b1 = false;
-                try
+                lock (soundActiveBufCount_SynchObj)
                 {
-                    System.Threading.Monitor.Enter(soundActiveBufCount_SynchObj, ref b1);
                     soundActiveBufCount = BufferCountQueued;
                 }
-                finally
-                {
-                    if (b1) System.Threading.Monitor.Exit(soundActiveBufCount_SynchObj);
-                }
-            }
-            finally
-            {
-                if (a) System.Threading.Monitor.Exit(bufListLock);
             }
         }
 
@@ -302,26 +253,14 @@ namespace ExpertM4
                 this.bufferPlay.RemoveRange(0, BufferCountQueued);
             }
 
-            bool a = false;
-            try
+            lock (soundActiveBufCount_SynchObj)
             {
-                System.Threading.Monitor.Enter(soundActiveBufCount_SynchObj, ref a);
                 soundActiveBufCount = 0;
             }
-            finally
-            {
-                if (a) System.Threading.Monitor.Exit(soundActiveBufCount_SynchObj);
-            }
 
-            bool b = false;
-            try
+            lock (soundEmptyBufCount_SynchObj)
             {
-                System.Threading.Monitor.Enter(soundEmptyBufCount_SynchObj, ref b);
                 soundEmptyBufCount = 0;
-            }
-            finally
-            {
-                if(b) System.Threading.Monitor.Exit(soundEmptyBufCount_SynchObj);
             }
 
             // The source is restarted empty; the timestamps reset below make the next Decode act

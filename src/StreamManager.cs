@@ -94,45 +94,12 @@ namespace ExpertM4
             foreach(AudioThread at in audioThreads) at.LoadFiles(fileNames);
         }
 
-        private EventHandler stopHandlers;
-
-        /// <summary>
-        /// Handlers are added and removed lock-free: each pass combines into a copy and retries
-        /// until no other thread has swapped the delegate in between.
-        /// </summary>
-        public event EventHandler stopEvent
-        {
-            add
-            {
-                EventHandler handler2;
-                EventHandler handler = stopHandlers;
-                do
-                {
-                    handler2 = handler;
-                    EventHandler handler3 = (EventHandler)Delegate.Combine(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<EventHandler>(ref stopHandlers, handler3, handler2);
-                }
-                while (handler != handler2);
-
-            }
-            remove
-            {
-                EventHandler handler2;
-                EventHandler handler = stopHandlers;
-                do
-                {
-                    handler2 = handler;
-                    EventHandler handler3 = (EventHandler)Delegate.Remove(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<EventHandler>(ref stopHandlers, handler3, handler2);
-                }
-                while (handler != handler2);
-            }
-        }
+        public event EventHandler stopEvent;
 
         private void OnStop(object sender, EventArgs e)
         {
             // Null means nobody subscribed; raising then would throw.
-            if (stopHandlers != null) stopHandlers(this, EventArgs.Empty);
+            if (stopEvent != null) stopEvent(this, EventArgs.Empty);
         }
 
         public void Play()
