@@ -545,7 +545,7 @@ namespace ExpertM4
                 long usecTicks = usec * 10;
                 // Every change to Sec or Usec rebuilds the cached DateTime, so GetDateTime,
                 // ToString and the minus operator always see the current fields.
-                dateTime = FromUnixTime((long)(sec)).AddTicks(usecTicks);
+                dateTime = FromUnixTime(sec).AddTicks(usecTicks);
                 
             }
 

@@ -44,10 +44,10 @@ namespace ExpertM4
             // CheckedChanged handlers cast Tag to int, float, double? or ALFormat, and
             // LoadSettings changes Checked states, which fires them. The designer leaves the
             // channel Tags as empty strings.
-            this.tsmiAudioChannel_1.Tag = (int)0;
-            this.tsmiAudioChannel_2.Tag = (int)1;
-            this.tsmiAudioChannel_3.Tag = (int)2;
-            this.tsmiAudioChannel_4.Tag = (int)3;
+            this.tsmiAudioChannel_1.Tag = 0;
+            this.tsmiAudioChannel_2.Tag = 1;
+            this.tsmiAudioChannel_3.Tag = 2;
+            this.tsmiAudioChannel_4.Tag = 3;
 
             this.tsmiSoundVolume_0_0.Tag = (float)0.0;
             this.tsmiSoundVolume_0_25.Tag = (float)0.25;
@@ -58,9 +58,9 @@ namespace ExpertM4
             // A null Tag means original proportions. The others are the second number of the item
             // text over the first: 3/4 = 0.75, 4/5 = 0.8, 9/16 = 0.5625.
             this.tsmiFrameScale_Original.Tag = null;
-            this.tsmiFrameScale_4x3.Tag = (double)0.75;
-            this.tsmiFrameScale_5x4.Tag = (double)0.8000;
-            this.tsmiFrameScale_16x9.Tag = (double)0.5625;
+            this.tsmiFrameScale_4x3.Tag = 0.75;
+            this.tsmiFrameScale_5x4.Tag = 0.8000;
+            this.tsmiFrameScale_16x9.Tag = 0.5625;
 
             this.tsmiSoundFormat_PCM_8bit.Tag = OpenTK.Audio.OpenAL.ALFormat.Mono8;
             this.tsmiSoundFormat_PCM_16bit.Tag = OpenTK.Audio.OpenAL.ALFormat.Mono16;
@@ -1046,10 +1046,10 @@ namespace ExpertM4
                         if (dt == null)
                             break;
 
-                        DateTime? dtmin = dt.GetDateTime();
+                        DateTime dtmin = dt.GetDateTime();
                         // Jumps two seconds back; Right jumps two seconds forward.
-                        dtmin = ((DateTime)dtmin).AddSeconds(-2);
-                        dt = new Common.DateTimeMicrosecond((DateTime)dtmin);
+                        dtmin = dtmin.AddSeconds(-2);
+                        dt = new Common.DateTimeMicrosecond(dtmin);
 
                         int fileNumInList = -1;
                         Int64 filePos = -1;
@@ -1077,9 +1077,9 @@ namespace ExpertM4
                         if (dt2 == null)
                             break;
 
-                        DateTime? dt2min = dt2.GetDateTime();
-                        dt2min = ((DateTime)dt2min).AddSeconds(2);
-                        dt2 = new Common.DateTimeMicrosecond((DateTime)dt2min);
+                        DateTime dt2min = dt2.GetDateTime();
+                        dt2min = dt2min.AddSeconds(2);
+                        dt2 = new Common.DateTimeMicrosecond(dt2min);
 
 
                         int fileNumInList2 = -1;

@@ -415,7 +415,7 @@ namespace ExpertM4
 				do
 				{
 					curPos = (System.Single)(xBeg + k * ((daysCount) * 24 * 60 * 60 * 1));
-					System.Single x = (System.Single)curPos;
+					System.Single x = curPos;
 					gBuffer.DrawLine(new System.Drawing.Pen(System.Drawing.Color.FromArgb(200, System.Drawing.Color.Blue)), x, y + 0, x, y + h);
 					System.DateTime date = begTime.AddDays(daysCount + 1);
 					System.String s = date.ToString("yyyy.MM.dd");
@@ -449,7 +449,7 @@ namespace ExpertM4
 				do
 				{
 					curPos = (System.Single)(xhBeg + k * ((hourCount) * 60 * 60 * 1));
-					System.Single xh = (System.Single)curPos;
+					System.Single xh = curPos;
 					gBuffer.DrawLine(new System.Drawing.Pen(System.Drawing.Color.FromArgb(200, System.Drawing.Color.Purple)), xh, y + 0, xh, y + hh);
 					if ((k > minStart) && (k < endText))
 					{
@@ -500,7 +500,7 @@ namespace ExpertM4
 				do
 				{
 					curPos = (System.Single)(xmBeg + k * minCount * 60);
-					System.Single xm = (System.Single)curPos;
+					System.Single xm = curPos;
 					gBuffer.DrawLine(new System.Drawing.Pen(System.Drawing.Color.FromArgb(200, System.Drawing.Color.Green)), xm, y + 0, xm, y + hh);
 					if (k > msecStart)
 					{
@@ -550,7 +550,7 @@ namespace ExpertM4
 				do
 				{
 					curPos = (System.Single)(xsBeg + k * secCount);
-					System.Single xs = (System.Single)curPos;
+					System.Single xs = curPos;
 					gBuffer.DrawLine(new System.Drawing.Pen(System.Drawing.Color.FromArgb(200, System.Drawing.Color.Gray)), xs, y + 0, xs, y + heightSmall);
 					if (k > startText)
 					{
@@ -970,8 +970,8 @@ namespace ExpertM4
 					// Click x maps linearly onto the window. Width 1000 and a 3600 s window put x
 					// = 250 at 900 s past the left edge.
 					System.Double seconds = ((System.Double)e.X / this.Width) * windowAllSecond;
-					System.UInt32 s = (System.UInt32)windowLeftTime.Sec + (System.UInt32)seconds;
-					System.UInt32 u = (System.UInt32)windowLeftTime.Usec + (System.UInt32)((seconds - (System.UInt32)seconds) * 1000000);
+					System.UInt32 s = windowLeftTime.Sec + (System.UInt32)seconds;
+					System.UInt32 u = windowLeftTime.Usec + (System.UInt32)((seconds - (System.UInt32)seconds) * 1000000);
 					if (u >= 1000000)
 					{
 						s++;

@@ -166,9 +166,7 @@ namespace ExpertM4
                 {
                     ret.Add(i);
 
-                    PointLatLng p1 = new PointLatLng(route.Points[i].Lat, route.Points[i].Lng);
-                    TriangleMarker m1 = new TriangleMarker(p1);
-                    markers.Markers.Add(m1);
+                    markers.Markers.Add(new TriangleMarker(route.Points[i]));
                 }
             }
 
@@ -191,9 +189,7 @@ namespace ExpertM4
                 {
                     ret.Add(i);
 
-                    PointLatLng p1 = new PointLatLng(routeOldTime.Points[i].Lat, routeOldTime.Points[i].Lng);
-                    TriangleMarker m1 = new TriangleMarker(p1);
-                    markers.Markers.Add(m1);
+                    markers.Markers.Add(new TriangleMarker(routeOldTime.Points[i]));
                 }
             }
 

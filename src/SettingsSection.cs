@@ -29,8 +29,7 @@ namespace ExpertM4 {
 		/// Unlike the overload above, this returns null when the section is absent.
 		/// </summary>
 		public static SettingsSection GetConfig(System.Configuration.Configuration configuration) {
-			var section = configuration.GetSection(SectionName) as SettingsSection;
-			return section;
+			return configuration.GetSection(SectionName) as SettingsSection;
 		}
 		/// <summary>
 		/// When the child element is absent, the section returns an element holding its default
@@ -91,7 +90,7 @@ namespace ExpertM4 {
 		protected override object GetElementKey(ConfigurationElement element) {
 			// The element itself is the key, so entries are matched by ConfigurationElement
 			// equality, which compares their property values.
-			return (SoundChannelElement)element;
+			return element;
 		}
 		public SoundChannelElement this[int idx] {
 			get { return (SoundChannelElement)BaseGet(idx); }

@@ -125,8 +125,7 @@ namespace ExpertM4
             // 16-bit mono or 8-bit stereo, 1 in 8-bit mono and G.711, e.g. 8000 bytes of 16-bit
             // stereo at 44100 give 45351.
             Int32 frameSize = soundFormat == ALFormat.Stereo16 ? 4 : (soundFormat == ALFormat.Mono16 || soundFormat == ALFormat.Stereo8) ? 2 : 1;
-            UInt32 a = (UInt32)(sizeData / frameSize / (Double)frequrency * 1000000.0);
-            timeBlockFactUSecLast = a;
+            timeBlockFactUSecLast = (UInt32)(sizeData / frameSize / (Double)frequrency * 1000000.0);
 
             if (timeFirstBlock == null) timeFirstBlock = timeStamp;
 
