@@ -1,5 +1,5 @@
 // Stand-in for the recorder device: writes a memory-card folder (NNNNNNNN.bkt baskets, their .idx files,
-// bktmgr.udf and bkt_rec_info.udf) in the layouts of src/Basket.cs, with the content agreed in CARD.md.
+// bktmgr.udf and bkt_rec_info.udf) in the layouts of src/Basket.cs.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -81,7 +81,7 @@ namespace ExpertM4.Tests
     }
 
     /// <summary>
-    /// Sound (job 5): AudioThread through StreamManager as MainForm joins it, and the time
+    /// Sound: AudioThread through StreamManager as MainForm joins it, and the time
     /// difference the debug overlay shows.
     /// </summary>
     public class AudioTests : IDisposable

@@ -10,9 +10,9 @@ using Xunit;
 namespace ExpertM4.Tests
 {
     /// <summary>
-    /// FindPosFromTimeForm (job 7), RecoveryIdxForm (jobs 2, 3) and Records.RecoveryAllDataFromBkt
-    /// (job 8) on a card written by the recorder stand-in: 12 s, records 10:00:00-10:00:05.8 and
-    /// 10:00:16-10:00:22.8 UTC on 2024-05-01, baskets 1, 2, 3.
+    /// FindPosFromTimeForm, RecoveryIdxForm and Records.RecoveryAllDataFromBkt on a card written by
+    /// the recorder stand-in: 12 s, records 10:00:00-10:00:05.8 and 10:00:16-10:00:22.8 UTC on
+    /// 2024-05-01, baskets 1, 2, 3.
     /// </summary>
     public class DialogsTests : IClassFixture<DialogsTests.Card>
     {

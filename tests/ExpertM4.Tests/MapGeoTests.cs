@@ -10,11 +10,11 @@ using Xunit;
 namespace ExpertM4.Tests
 {
     /// <summary>
-    /// Карта (задача 9): трек из карты памяти, записанной заглушкой регистратора, и автомобиль на нём.
+    /// Карта: трек из карты памяти, записанной заглушкой регистратора, и автомобиль на нём.
     /// </summary>
     public class MapGeoTests : IDisposable
     {
-        // Начало записи карты (CARD.md): 2024-05-01 10:00:00 UTC
+        // Начало записи карты: 2024-05-01 10:00:00 UTC
         private const uint startSec = 1714557600;
 
         private readonly string dir;

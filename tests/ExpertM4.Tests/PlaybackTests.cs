@@ -22,13 +22,13 @@ namespace ExpertM4.Tests
     }
 
     /// <summary>
-    /// Воспроизведение (задачи 4, 6, 10, 11) через StreamManager, как его подключает MainForm, на
+    /// Воспроизведение через StreamManager, как его подключает MainForm, на
     /// карте заглушки регистратора: 8 с = две записи по 4 с (корзины 1 и 2) с разрывом 10 с.
     /// </summary>
     [Collection("Playback")]
     public class PlaybackTests : IClassFixture<PlaybackTests.Card>
     {
-        // Начало записи карты (CARD.md): 2024-05-01 10:00:00 UTC
+        // Начало записи карты: 2024-05-01 10:00:00 UTC
         private const uint startSec = 1714557600;
         private const int cardSeconds = 8;
         private const int stepUsec = 200000;
@@ -200,7 +200,7 @@ namespace ExpertM4.Tests
                 Assert.Single(CopyAll(sm, viewers));
                 Assert.True(fn2 > fn1 || fp2 > fp1);
                 TimeSpan stepped = Now(sm) - paused;
-                Assert.True(stepped == TimeSpan.Zero || stepped == TimeSpan.FromMilliseconds(200), "шаг: " + stepped);
+                Assert.True(stepped == TimeSpan.Zero || stepped == TimeSpan.FromMilliseconds(stepUsec / 1000), "шаг: " + stepped);
 
                 sm.Stop();
                 Assert.True(Now(sm) == At(0));
@@ -472,7 +472,7 @@ namespace ExpertM4.Tests
                 Assert.True(v.Copy(cam));
                 byte[] expected = File.ReadAllBytes(bgr), shown = Pixels(v.frame);
                 Assert.Equal(expected.Length, shown.Length);
-                double diff = expected.Select((b, i) => (double)Math.Abs(b - shown[i])).Average();
+                double diff = expected.Select((b, i) => Math.Abs(b - shown[i])).Average();
                 Assert.True(diff < 8, "среднее отличие от ffmpeg: " + diff);
             }
             finally
