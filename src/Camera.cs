@@ -190,10 +190,10 @@ namespace ExpertM4
 
 							// Three bytes per pixel. The result is copied straight to Scan0, which
 							// assumes the bitmap stride is exactly width * 3.
-							byte[] c = new byte[b.Width * b.Height * 3];
-							Common.YUV420_To_Rgb_3(yuvData, frameWidth, frameHeight, c);
+							byte[] rgbData = new byte[b.Width * b.Height * 3];
+							Common.YUV420_To_Rgb_3(yuvData, frameWidth, frameHeight, rgbData);
 
-							Marshal.Copy(c, 0, ptrFrame, b.Width * b.Height * 3);
+							Marshal.Copy(rgbData, 0, ptrFrame, b.Width * b.Height * 3);
 						}
 						else
 						{
